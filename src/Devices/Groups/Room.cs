@@ -92,12 +92,13 @@ namespace PeltaZo.IoT.Hue.Devices.Groups {
         }
 
         /// <summary>
-        /// Updates read on, bri and alert from the top level of the pushed object, not from an
-        /// "action" object as the constructor does.
+        /// Updates read on, bri and alert from the "action" object, as the constructor does.
         /// </summary>
         public override void SetUpdate(JsonData json) {
             // PUSH https://developers.meethue.com/documentation/groups-api#21_get_group_attributes
             base.SetUpdate(json);
+            if (!json.ContainsKey("action")) { return; }
+            json = json["action"];
             if (json.ContainsKey("on") && json["on"].IsBoolean && this._state != (bool)json["on"]) {
                 this._state = (bool)json["on"];
                 NotifyClient<GroupUpdateEvent>(this._state);
