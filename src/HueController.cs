@@ -6,7 +6,6 @@ using LitJson;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Threading;
 
 namespace PeltaZo.IoT.Hue {
@@ -16,7 +15,7 @@ namespace PeltaZo.IoT.Hue {
     /// </summary>
     public class HueController : IDisposable {
         private readonly HttpConnection http;
-        private readonly List<Tuple<string, AConnector>> resources;
+        private readonly List<Tuple<string, AConnector>> resources = new List<Tuple<string, AConnector>>();
         private readonly ManualResetEventSlim stop = new ManualResetEventSlim();
         private readonly Thread poller;
 
@@ -34,28 +33,29 @@ namespace PeltaZo.IoT.Hue {
             // Only the reply for one scene holds its "lightstates".
             foreach (string id in this.http.GetJson("scenes").Keys) {
                 scenes.Add(id, new Scene(this.http.GetJson("scenes/" + id), new Tuple<string>(id), this.http, polling, this.Lights));
+                this.resources.Add(Tuple.Create("scenes/" + id, (AConnector)scenes[id]));
             }
             this.Scenes = new ReadOnlyDictionary<string, AScene>(scenes);
             this.Sensors = this.Load<ASensor>("sensors", (json, id) => AConnector.CreateInstance(typeof(ASensor), json, id, this.http, polling));
             this.Config = new Config(this.http.GetJson("config"), this.http, polling);
-
-            this.resources = this.Lights.Select(item => Tuple.Create("lights/" + item.Key, (AConnector)item.Value))
-                .Concat(this.Groups.Select(item => Tuple.Create("groups/" + item.Key, (AConnector)item.Value)))
-                .Concat(this.Scenes.Select(item => Tuple.Create("scenes/" + item.Key, (AConnector)item.Value)))
-                .Concat(this.Sensors.Select(item => Tuple.Create("sensors/" + item.Key, (AConnector)item.Value)))
-                .Append(Tuple.Create("config", (AConnector)this.Config)).ToList();
+            this.resources.Add(Tuple.Create("config", (AConnector)this.Config));
             this.poller = new Thread(this.Poll) { IsBackground = true };
             this.poller.Start();
         }
 
         /// <summary>
-        /// Builds one object for each id of the resource; ignored and unknown types are left out.
+        /// Builds one object for each id of the resource, and polls it at its own address; ignored and
+        /// unknown types are left out.
         /// </summary>
-        private ReadOnlyDictionary<int, T> Load<T>(string address, Func<JsonData, Tuple<int>, object> create) {
+        private ReadOnlyDictionary<int, T> Load<T>(string address, Func<JsonData, Tuple<int>, object> create) where T : AConnector {
             Dictionary<int, T> bf = new Dictionary<int, T>();
             JsonData json = this.http.GetJson(address);
             foreach (string key in json.Keys) {
-                if (create(json[key], new Tuple<int>(int.Parse(key))) is T item) { bf.Add(int.Parse(key), item); }
+                int id = int.Parse(key);
+                if (create(json[key], new Tuple<int>(id)) is T item) {
+                    bf.Add(id, item);
+                    this.resources.Add(Tuple.Create(address + "/" + key, (AConnector)item));
+                }
             }
             return new ReadOnlyDictionary<int, T>(bf);
         }
