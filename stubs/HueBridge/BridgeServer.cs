@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace HueBridge {
     /// <summary>
-    /// Serves the state on http://127.0.0.1:&lt;port&gt;/ until disposed.
+    /// Serves the state on http://127.0.0.1:&lt;port&gt;/ until disposed, one request at a time.
     /// </summary>
     public class BridgeServer : IDisposable {
         private static readonly int[] ZigbeeChannels = { 11, 15, 20, 25 };
@@ -52,38 +52,36 @@ namespace HueBridge {
             // /api/<key>/<path>
             string[] parts = request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
             string path = string.Join("/", parts.Skip(2));
-            lock (this.state) {
-                JsonData node = parts[0] == "api" && parts.Length > 1 ? this.state : null;
-                foreach (string part in parts.Skip(2)) {
-                    node = node != null && node.IsObject && node.ContainsKey(part) ? node[part] : null;
-                }
-                if (node == null || request.HttpMethod == "PUT" && !node.IsObject) {
-                    return "[" + Error(3, "/" + path, "resource, /" + path + ", not available").ToJson() + "]";
-                }
-                if (request.HttpMethod != "PUT") {
-                    // JsonData.ToJson() would give a cached text older than a nested change.
-                    JsonWriter writer = new JsonWriter();
-                    node.ToJson(writer);
-                    return writer.ToString();
-                }
-                JsonData body = JsonMapper.ToObject(new StreamReader(request.InputStream).ReadToEnd());
-                JsonData result = new JsonData();
-                result.SetJsonType(JsonType.Array);
-                foreach (string key in body.Keys) {
-                    string address = "/" + path + "/" + key;
-                    if (path == "config" && key == "zigbeechannel" && !(body[key].IsInt && ZigbeeChannels.Contains((int)body[key]))) {
-                        result.Add(Error(7, address, "invalid value, " + body[key].ToJson() + ", for parameter, " + key));
-                        continue;
-                    }
-                    node[key] = body[key];
-                    JsonData success = new JsonData();
-                    success[address] = body[key];
-                    JsonData entry = new JsonData();
-                    entry["success"] = success;
-                    result.Add(entry);
-                }
-                return result.ToJson();
+            JsonData node = parts[0] == "api" && parts.Length > 1 ? this.state : null;
+            foreach (string part in parts.Skip(2)) {
+                node = node != null && node.IsObject && node.ContainsKey(part) ? node[part] : null;
             }
+            if (node == null || request.HttpMethod == "PUT" && !node.IsObject) {
+                return "[" + Error(3, "/" + path, "resource, /" + path + ", not available").ToJson() + "]";
+            }
+            if (request.HttpMethod != "PUT") {
+                // JsonData.ToJson() would give a cached text older than a nested change.
+                JsonWriter writer = new JsonWriter();
+                node.ToJson(writer);
+                return writer.ToString();
+            }
+            JsonData body = JsonMapper.ToObject(new StreamReader(request.InputStream).ReadToEnd());
+            JsonData result = new JsonData();
+            result.SetJsonType(JsonType.Array);
+            foreach (string key in body.Keys) {
+                string address = "/" + path + "/" + key;
+                if (path == "config" && key == "zigbeechannel" && !(body[key].IsInt && ZigbeeChannels.Contains((int)body[key]))) {
+                    result.Add(Error(7, address, "invalid value, " + body[key].ToJson() + ", for parameter, " + key));
+                    continue;
+                }
+                node[key] = body[key];
+                JsonData success = new JsonData();
+                success[address] = body[key];
+                JsonData entry = new JsonData();
+                entry["success"] = success;
+                result.Add(entry);
+            }
+            return result.ToJson();
         }
 
         private static JsonData Error(int type, string address, string description) {
