@@ -18,11 +18,11 @@ namespace PeltaZo.IoT.Hue.Tests {
             using var bridge = new TestBridge();
             var config = bridge.Hue.Config;
             // A light whose resource is not on the bridge: the PUT answers an error.
-            var gone = (Dimmablelight)ALight.CreateInstanceConcrete(bridge.Get("lights/1"), new Tuple<int>(9), bridge.Http, false);
+            var gone = (Dimmablelight)ALight.CreateInstanceConcrete(bridge.Http.GetJson("lights/1"), new Tuple<int>(9), bridge.Http, false);
             var events = TestBridge.Record(config, gone);
             config.Zigbeechannel = 12;
             gone.State = true;
-            Assert.Equal((15, 15), (config.Zigbeechannel, (int)bridge.Get("config")["zigbeechannel"]));
+            Assert.Equal((15, 15), (config.Zigbeechannel, (int)bridge.Http.GetJson("config")["zigbeechannel"]));
             Assert.False(gone.State);
             Assert.Empty(events);
         }

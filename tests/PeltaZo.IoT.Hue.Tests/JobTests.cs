@@ -45,7 +45,7 @@ namespace PeltaZo.IoT.Hue.Tests {
             light.State = true;
             light.Brightness = 50;
             light.Alert = Dimmablelight.AlertEffect.select;
-            JsonData state = bridge.Get("lights/1")["state"];
+            JsonData state = bridge.Http.GetJson("lights/1")["state"];
             Assert.Equal((true, 50, "select"), ((bool)state["on"], (int)state["bri"], state["alert"].ToString()));
             Assert.Equal((true, 50, Dimmablelight.AlertEffect.select), (light.State, light.Brightness, light.Alert));
             Assert.Equal(new object[] { true, (byte)50, Dimmablelight.AlertEffect.select }, events.Select(e => e.Event.Value));
@@ -59,7 +59,7 @@ namespace PeltaZo.IoT.Hue.Tests {
             room.State = false;
             room.Brightness = 10;
             room.Alert = Room.AlertEffect.lselect;
-            JsonData action = bridge.Get("groups/1")["action"];
+            JsonData action = bridge.Http.GetJson("groups/1")["action"];
             Assert.Equal((false, 10, "lselect"), ((bool)action["on"], (int)action["bri"], action["alert"].ToString()));
             Assert.Equal((false, 10, Room.AlertEffect.lselect), (room.State, room.Brightness, room.Alert));
             Assert.Equal(3, events.Count);
@@ -73,7 +73,7 @@ namespace PeltaZo.IoT.Hue.Tests {
             scene.Name = "Night";
             scene.LightStates[1].State = false;
             scene.LightStates[1].Brightness = 5;
-            JsonData json = bridge.Get("scenes/" + SceneId);
+            JsonData json = bridge.Http.GetJson("scenes/" + SceneId);
             Assert.Equal("Night", json["name"].ToString());
             Assert.Equal((false, 5), ((bool)json["lightstates"]["1"]["on"], (int)json["lightstates"]["1"]["bri"]));
             Assert.Equal(("Night", false, 5), (scene.Name, scene.LightStates[1].State, scene.LightStates[1].Brightness));
@@ -88,7 +88,7 @@ namespace PeltaZo.IoT.Hue.Tests {
             sensor.On = false;
             sensor.Sunriseoffset = 10;
             sensor.Sunsetoffset = -20;
-            JsonData json = bridge.Get("sensors/1");
+            JsonData json = bridge.Http.GetJson("sensors/1");
             Assert.Equal("Sun", json["name"].ToString());
             Assert.Equal((false, 10, -20), ((bool)json["config"]["on"], (int)json["config"]["sunriseoffset"], (int)json["config"]["sunsetoffset"]));
             Assert.Equal(("Sun", false, 10, -20), (sensor.Name, sensor.On, sensor.Sunriseoffset, sensor.Sunsetoffset));
@@ -108,7 +108,7 @@ namespace PeltaZo.IoT.Hue.Tests {
             config.Utc = new DateTime(2026, 3, 4, 5, 6, 7);
             config.Timezone = "UTC";
             config.Zigbeechannel = 20;
-            JsonData json = bridge.Get("config");
+            JsonData json = bridge.Http.GetJson("config");
             Assert.Equal("Attic|True|127.0.0.2|255.255.0.0|127.0.0.3|False|2026-03-04T05:06:07|UTC|20",
                 string.Join("|", new[] { "name", "linkbutton", "ipaddress", "netmask", "gateway", "dhcp", "UTC", "timezone", "zigbeechannel" }.Select(key => json[key].ToString())));
             Assert.Equal((new DateTime(2026, 3, 4, 5, 6, 7), (byte)20, "Attic"), (config.Utc, config.Zigbeechannel, config.Name));

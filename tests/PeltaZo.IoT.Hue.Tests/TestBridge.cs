@@ -1,5 +1,4 @@
 using HueBridge;
-using LitJson;
 using PeltaZo.IoT.Hue;
 using PeltaZo.IoT.Hue.Events;
 using PeltaZo.IoT.Hue.Interfaces;
@@ -34,10 +33,6 @@ namespace PeltaZo.IoT.Hue.Tests {
             this.server = new BridgeServer(port, Path.Combine(AppContext.BaseDirectory, "bridge.json"));
             this.Http = new HttpConnection("127.0.0.1:" + port, "testkey");
             this.Hue = new HueController("127.0.0.1:" + port, "testkey", polling);
-        }
-
-        public JsonData Get(string address) {
-            return this.Http.GetJson(address);
         }
 
         /// <summary>
