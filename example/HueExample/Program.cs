@@ -14,7 +14,7 @@ namespace HueExample {
             using (HueController hue = new HueController(args[0], args[1])) {
                 List<AConnector> devices = hue.Lights.Values.Cast<AConnector>().Concat(hue.Groups.Values).Concat(hue.Scenes.Values)
                     .Concat(hue.Sensors.Values).Append(hue.Config).ToList();
-                foreach (AConnector item in devices.Append(hue.Config.SwUpdate2).Append(hue.Config.Portalstate).Concat(hue.Config.Whitelist.Values)) {
+                foreach (AConnector item in devices.Append(hue.Config.SwUpdate2).Append(hue.Config.Portalstate).Concat(hue.Config.Whitelist?.Values ?? Enumerable.Empty<AConnector>())) {
                     Console.WriteLine(item);
                 }
                 foreach (ASensor sensor in hue.Sensors.Values) {

@@ -51,7 +51,7 @@ namespace PeltaZo.IoT.Hue.Interfaces {
             if (json.ContainsKey("name")) { this._name = json["name"].ToString(); }
             if (json.ContainsKey("state")) {
                 JsonData state = json["state"];
-                if (state.ContainsKey("lastupdated") && state["lastupdated"].IsString) { this.Lastupdated = DateTime.Parse(state["lastupdated"].ToString()); }
+                if (state.ContainsKey("lastupdated") && state["lastupdated"].IsString && DateTime.TryParse(state["lastupdated"].ToString(), out DateTime lastupdated)) { this.Lastupdated = lastupdated; }
             }
         }
 
@@ -101,10 +101,9 @@ namespace PeltaZo.IoT.Hue.Interfaces {
                 this._name = json["name"].ToString();
                 NotifyClient<SensorUpdateEvent>(this.Name);
             }
-            // The time is parsed twice, once to compare and once to store; an unparsable string
-            // throws here.
-            if (json.ContainsKey("state") && json["state"].ContainsKey("lastupdated") && json["state"]["lastupdated"].IsString && this.Lastupdated != DateTime.Parse(json["state"]["lastupdated"].ToString())) {
-                this.Lastupdated = DateTime.Parse(json["state"]["lastupdated"].ToString());
+            // A time that is no date, such as "none" for a sensor never updated, is skipped.
+            if (json.ContainsKey("state") && json["state"].ContainsKey("lastupdated") && json["state"]["lastupdated"].IsString && DateTime.TryParse(json["state"]["lastupdated"].ToString(), out DateTime lastupdated) && this.Lastupdated != lastupdated) {
+                this.Lastupdated = lastupdated;
                 NotifyClient<SensorUpdateEvent>(this.Lastupdated);
             }
 

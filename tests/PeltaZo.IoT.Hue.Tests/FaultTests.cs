@@ -1,4 +1,5 @@
 using LitJson;
+using PeltaZo.IoT.Hue.Devices.Configs;
 using PeltaZo.IoT.Hue.Devices.Groups;
 using PeltaZo.IoT.Hue.Devices.Lights;
 using PeltaZo.IoT.Hue.Devices.Scenes;
@@ -58,6 +59,16 @@ namespace PeltaZo.IoT.Hue.Tests {
             hue.Config.SetUpdate(JsonMapper.ToObject("{\"whitelist\": {\"example-user-key\": {\"name\": \"renamed\"}}}"));
             scene.SetUpdate(JsonMapper.ToObject("{\"lightstates\": {\"2\": {\"bri\": 5}}}"));
             Assert.Equal(new object[] { hue.Config.Whitelist["example-user-key"], scene.LightStates[2] }, events.Select(e => e.Sender));
+
+            // Objects built without a whitelist, light states or a readable time take later updates.
+            var bare = new Config(JsonMapper.ToObject("{}"), bridge.Http, false);
+            var bareScene = new Scene(JsonMapper.ToObject("{\"lights\": [\"1\"]}"), new Tuple<string>("bare"), bridge.Http, false, hue.Lights);
+            events = TestBridge.Record(bare, bareScene, hue.Sensors[1]);
+            bare.SetUpdate(JsonMapper.ToObject("{\"whitelist\": {\"example-user-key\": {\"name\": \"renamed\"}}, \"name\": \"Bare\"}"));
+            bareScene.SetUpdate(JsonMapper.ToObject("{\"lightstates\": {\"1\": {\"bri\": 5}}}"));
+            hue.Sensors[1].SetUpdate(JsonMapper.ToObject("{\"state\": {\"lastupdated\": \"none\"}}"));
+            Assert.Equal("Scene  [bare]: ([1]) Light-States []", bareScene.ToString());
+            Assert.Equal(new object[] { "Bare" }, events.Select(e => e.Event.Value));
         }
 
         [Fact]

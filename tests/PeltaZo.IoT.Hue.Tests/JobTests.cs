@@ -1,4 +1,5 @@
 using LitJson;
+using PeltaZo.IoT.Hue.Devices.Configs;
 using PeltaZo.IoT.Hue.Devices.Groups;
 using PeltaZo.IoT.Hue.Devices.Lights;
 using PeltaZo.IoT.Hue.Devices.Scenes;
@@ -35,6 +36,11 @@ namespace PeltaZo.IoT.Hue.Tests {
             Assert.StartsWith("Group Living room [1]: (Class-Living room, [1,2]) On-True Bri-120", room.ToString());
             Assert.StartsWith("Scene Evening [" + SceneId + "]: ([1,2])", scene.ToString());
             Assert.Equal("Config: Stand-in bridge Ip-127.0.0.1 DHCP-True Time-" + hue.Config.Localtime + " User-1", hue.Config.ToString());
+            // A sensor never updated reports its time as "none"; a reply may hold no whitelist.
+            JsonData never = bridge.Http.GetJson("sensors/1");
+            never["state"]["lastupdated"] = "none";
+            Assert.Equal(DateTime.MinValue, ASensor.CreateInstanceConcrete(never, new Tuple<int>(1), bridge.Http, false).Lastupdated);
+            Assert.EndsWith(" User-", new Config(JsonMapper.ToObject("{\"name\": \"Bare\"}"), bridge.Http, false).ToString());
         }
 
         [Fact]

@@ -215,8 +215,8 @@ namespace PeltaZo.IoT.Hue.Devices.Configs
         public Portalstate Portalstate { get; private set; }
 
         /// <summary>
-        /// This stays null when the reply has no "whitelist" object. ToString and SetUpdate would
-        /// then throw on it.
+        /// This stays null when the reply has no "whitelist" object. ToString then shows no user
+        /// count, and SetUpdate refreshes no entry.
         /// </summary>
         public ReadOnlyDictionary<string, Whitelist> Whitelist { get; private set; }
 
@@ -377,8 +377,8 @@ namespace PeltaZo.IoT.Hue.Devices.Configs
 
         public override string ToString()
         {
-            // Whitelist.Count throws when the reply had no whitelist object.
-            return string.Concat("Config: ", Name, " Ip-", Ipaddress, " DHCP-", Dhcp.ToString(), " Time-", Localtime, " User-", Whitelist.Count);
+            // The user count is left empty when the reply had no whitelist object.
+            return string.Concat("Config: ", Name, " Ip-", Ipaddress, " DHCP-", Dhcp.ToString(), " Time-", Localtime, " User-", Whitelist?.Count);
         }
 
         /// <summary>
@@ -581,7 +581,7 @@ namespace PeltaZo.IoT.Hue.Devices.Configs
             {
                 foreach (string key in json["whitelist"].Keys)
                 {
-                    if (Whitelist.ContainsKey(key))
+                    if (Whitelist != null && Whitelist.ContainsKey(key))
                     {
                         Whitelist[key].SetUpdate(json["whitelist"][key]);
                     }

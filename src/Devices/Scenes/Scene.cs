@@ -156,12 +156,13 @@ namespace PeltaZo.IoT.Hue.Devices.Scenes
             }
 
             List<string> s = new List<string>();
-            foreach (KeyValuePair<int, LightState> state in LightStates)
+            foreach (KeyValuePair<int, LightState> state in LightStates ?? ReadOnlyDictionary<int, LightState>.Empty)
             {
                 s.Add(state.Value.ToString());
             }
 
-            // This depends on both Lights and LightStates having been filled by the constructor.
+            // This depends on Lights having been filled by the constructor; without LightStates the
+            // list of states is empty.
             return "Scene " + Name + " [" + SceneId + "]: ([" + string.Join(",", l.ToArray()) + "]) Light-States [" + string.Join(",", s.ToArray()) + "]";
         }
 
@@ -242,7 +243,7 @@ namespace PeltaZo.IoT.Hue.Devices.Scenes
             {
                 foreach (string key in json["lightstates"].Keys)
                 {
-                    if (LightStates.ContainsKey(int.Parse(key)))
+                    if (LightStates != null && LightStates.ContainsKey(int.Parse(key)))
                     {
                         LightStates[int.Parse(key)].SetUpdate(json["lightstates"][key]);
                     }
