@@ -366,8 +366,7 @@ namespace PeltaZo.IoT.Hue.Devices.Configs
             foreach (string key in json.Keys)
             {
                 Whitelist wl = new Whitelist(json[key], new Tuple<string>(key), http,
-                    Polling)
-                { };
+                    Polling);
                 wl.Update += NotifyClientChildren;
                 bf.Add(key, wl);
             }

@@ -135,8 +135,7 @@ namespace PeltaZo.IoT.Hue.Devices.Scenes
                 foreach (string key in json["lightstates"].Keys)
                 {
                     LightState light = new LightState(json["lightstates"][key], new Tuple<string, int>(SceneId, int.Parse(key)), http,
-                        Polling, lights)
-                    { };
+                        Polling, lights);
                     // Changes inside a light state are passed on as child notifications of this
                     // scene.
                     light.Update += NotifyClientChildren;
