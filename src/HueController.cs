@@ -48,16 +48,16 @@ namespace PeltaZo.IoT.Hue {
         /// unknown types are left out.
         /// </summary>
         private ReadOnlyDictionary<int, T> Load<T>(string address, Func<JsonData, Tuple<int>, object> create) where T : AConnector {
-            Dictionary<int, T> bf = new Dictionary<int, T>();
+            Dictionary<int, T> entries = new Dictionary<int, T>();
             JsonData json = this.http.GetJson(address);
             foreach (string key in json.Keys) {
                 int id = int.Parse(key);
                 if (create(json[key], new Tuple<int>(id)) is T item) {
-                    bf.Add(id, item);
+                    entries.Add(id, item);
                     this.resources.Add(Tuple.Create(address + "/" + key, (AConnector)item));
                 }
             }
-            return new ReadOnlyDictionary<int, T>(bf);
+            return new ReadOnlyDictionary<int, T>(entries);
         }
 
         private void Poll() {

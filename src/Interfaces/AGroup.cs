@@ -57,13 +57,13 @@ namespace PeltaZo.IoT.Hue.Interfaces {
                 if (state.ContainsKey("any_on") && state["any_on"].IsBoolean) { this.StateAnyOn = (bool)state["any_on"]; }
             }
             // Only ids that name a known light are kept.
-            Dictionary<int, ALight> bf = new Dictionary<int, ALight>();
+            Dictionary<int, ALight> entries = new Dictionary<int, ALight>();
             if (json.ContainsKey("lights") && json["lights"].IsArray) {
                 foreach (JsonData j in json["lights"]) {
-                    if (int.TryParse(j.ToString(), out int light) && lights.ContainsKey(light)) { bf.Add(light, lights[light]); }
+                    if (int.TryParse(j.ToString(), out int light) && lights.ContainsKey(light)) { entries.Add(light, lights[light]); }
                 }
             }
-            this.Lights = new ReadOnlyDictionary<int, ALight>(bf);
+            this.Lights = new ReadOnlyDictionary<int, ALight>(entries);
         }
 
         /// <summary>

@@ -362,16 +362,16 @@ namespace PeltaZo.IoT.Hue.Devices.Configs
         /// </summary>
         private void CreateWhitelist(JsonData json)
         {
-            Dictionary<string, Whitelist> bf = new Dictionary<string, Whitelist>();
+            Dictionary<string, Whitelist> entries = new Dictionary<string, Whitelist>();
             foreach (string key in json.Keys)
             {
                 Whitelist wl = new Whitelist(json[key], new Tuple<string>(key), http,
                     Polling);
                 wl.Update += NotifyClientChildren;
-                bf.Add(key, wl);
+                entries.Add(key, wl);
             }
 
-            Whitelist = new ReadOnlyDictionary<string, Whitelist>(bf);
+            Whitelist = new ReadOnlyDictionary<string, Whitelist>(entries);
         }
 
         public override string ToString()

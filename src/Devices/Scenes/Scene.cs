@@ -112,18 +112,18 @@ namespace PeltaZo.IoT.Hue.Devices.Scenes
             // throw.
             if (json.ContainsKey("lights") && json["lights"].IsArray)
             {
-                Dictionary<int, ALight> bf = new Dictionary<int, ALight>();
+                Dictionary<int, ALight> entries = new Dictionary<int, ALight>();
                 foreach (JsonData j in json["lights"])
                 {
                     // Ids in the array that are not integers, or that name no known light, are
                     // skipped. A repeated id would make Add throw.
                     if (int.TryParse(j.ToString(), out int id) && lights.ContainsKey(id))
                     {
-                        bf.Add(id, lights[id]);
+                        entries.Add(id, lights[id]);
                     }
                 }
 
-                Lights = new ReadOnlyDictionary<int, ALight>(bf);
+                Lights = new ReadOnlyDictionary<int, ALight>(entries);
             }
 
             // The keys of "lightstates" must all be integer strings, because int.Parse throws
@@ -131,7 +131,7 @@ namespace PeltaZo.IoT.Hue.Devices.Scenes
             // ("abc", 3) for key "3".
             if (json.ContainsKey("lightstates") && json["lightstates"].IsObject)
             {
-                Dictionary<int, LightState> bf = new Dictionary<int, LightState>();
+                Dictionary<int, LightState> entries = new Dictionary<int, LightState>();
                 foreach (string key in json["lightstates"].Keys)
                 {
                     LightState light = new LightState(json["lightstates"][key], new Tuple<string, int>(SceneId, int.Parse(key)), http,
@@ -139,10 +139,10 @@ namespace PeltaZo.IoT.Hue.Devices.Scenes
                     // Changes inside a light state are passed on as child notifications of this
                     // scene.
                     light.Update += NotifyClientChildren;
-                    bf.Add(int.Parse(key), light);
+                    entries.Add(int.Parse(key), light);
                 }
 
-                LightStates = new ReadOnlyDictionary<int, LightState>(bf);
+                LightStates = new ReadOnlyDictionary<int, LightState>(entries);
             }
         }
 
