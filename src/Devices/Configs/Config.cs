@@ -19,7 +19,7 @@ namespace PeltaZo.IoT.Hue.Devices.Configs
         /// This pattern repeats in every writable property here: the bridge is written first, and
         /// the cached value and notification follow only when SetConfig returns true.
         /// </summary>
-        public new string Name
+        public string Name
         {
             get
             {

@@ -16,11 +16,11 @@ namespace PeltaZo.IoT.Hue.Devices.Scenes
     {
         private string _name;
         /// <summary>
-        /// Hides the base Name. Setting it writes to the bridge first, and the local value changes
-        /// and a notification goes out only when that write reports success; a failed write leaves
-        /// the old name in place.
+        /// Setting it writes to the bridge first, and the local value changes and a notification
+        /// goes out only when that write reports success; a failed write leaves the old name in
+        /// place.
         /// </summary>
-        public new string Name
+        public string Name
         {
             get
             {
